@@ -286,64 +286,6 @@ public abstract partial class BusinessRepositoryService<TDto, TRepository> : Bus
                 }
         }
 
-        /// <summary>Tạo range dữ liệu mới.</summary>
-        protected async Task<TResponse> CreateRangeAsync<TRequest, TResponse>(TRequest request, Func<TDto[], Task<TDto[]>> func)
-                where TRequest : MDtoRequestRange<TDto>
-                where TResponse : MDtoResponseRange<TDto>, new()
-        {
-                const string methodName = nameof(CreateRangeAsync);
-                // The count comes from the request, not from the array the callback returns.
-                var length = request?.Data?.Length ?? 0;
-                try
-                {
-                        // Kiểm tra dữ liệu đầu vào
-                        var data = request?.Data;
-                        // Null and empty arrays are rejected before the callback, so the store
-                        // action never receives an empty batch.
-                        if (data is null or { Length: <= 0 })
-                        {
-                                var rs = new TResponse
-                                {
-                                        IsSuccess = false,
-                                        Data = null,
-                                        Message = $"Không có các dữ liệu {ContextName} để thêm!"
-                                };
-                                return ExceptionMethods.GetResponse(rs, methodName);
-                        }
-
-                        // Validation covers the whole batch before any store call.
-                        var mes = GetSaveRequiredMessages(data);
-                        if (!string.IsNullOrWhiteSpace(mes))
-                        {
-                                var rs = new TResponse { IsSuccess = false, Message = mes };
-                                return ExceptionMethods.GetResponse(rs, methodName);
-                        }
-
-                        // Tạo đối tượng
-                        var create = await func(data);
-
-                        // Trả lại dữ liệu
-                        var result = new TResponse
-                        {
-                                IsSuccess = true,
-                                Total = length,
-                                Data = create,
-                                Message = $"Thêm {length} {ContextName} thành công!",
-                        };
-                        return ExceptionMethods.GetResponse(result, methodName);
-                }
-                catch (Exception ex)
-                {
-                        var rs = new TResponse
-                        {
-                                IsSuccess = false,
-                                Data = null,
-                                Message = ExceptionMethods.GetMessages(ex, $"Thêm {length} {ContextName} thất bại!", request),
-                        };
-                        return ExceptionMethods.GetResponse(rs, methodName);
-                }
-        }
-
         /// <summary>Sửa range dữ liệu trong CSDL với func tự cung cấp.</summary>
         protected TResponse UpdateRange<TRequest, TResponse>(TRequest? request, Func<TDto[], TDto[]> func)
                 where TRequest : MDtoRequestRange<TDto>
@@ -512,54 +454,6 @@ public abstract partial class BusinessRepositoryService<TDto, TRepository> : Bus
                 }
         }
 
-        /// <summary>Xóa một dữ liệu trong CSDL.</summary>
-        protected async Task<TResponse> DeleteAsync<TRequest, TResponse, TId>(TRequest request, Func<TId, Task<TDto?>> func)
-                where TRequest : MDtoRequestDelete<TId>
-                where TResponse : MDtoResponse<TDto>, new()
-        {
-                const string methodName = nameof(DeleteAsync);
-                // The request must not be null, because Id is read outside the try block.
-                var id = request.Id;
-                try
-                {
-                        // Kiểm tra dữ liệu đầu vào
-                        var mes = GetDeleteMessages(id);
-                        if (!string.IsNullOrWhiteSpace(mes))
-                        {
-                                var rs = new TResponse { IsSuccess = false, Message = mes };
-                                return ExceptionMethods.GetResponse(rs, methodName);
-                        }
-
-                        // Tạo đối tượng
-                        var delete = await func(id);
-
-                        // Trả lại dữ liệu
-                        if (delete is not null)
-                        {
-                                var rs = new TResponse
-                                {
-                                        IsSuccess = true,
-                                        Data = delete,
-                                        Message = $"Xóa {ContextName} {id} thành công!"
-                                };
-                                return ExceptionMethods.GetResponse(rs, methodName);
-                        }
-
-                        var rt = new TResponse { IsSuccess = false, Message = $"Không tìm thấy {ContextName}: {id}" };
-                        return ExceptionMethods.GetResponse(rt, methodName);
-                }
-                catch (Exception ex)
-                {
-                        var rs = new TResponse
-                        {
-                                IsSuccess = false,
-                                Data = null,
-                                Message = ExceptionMethods.GetMessages(ex, $"Xóa {ContextName} {id} thất bại!", request),
-                        };
-                        return ExceptionMethods.GetResponse(rs, methodName);
-                }
-        }
-
         /// <summary>Xóa range dữ liệu trong CSDL với func tự cung cấp.</summary>
         protected TResponse DeleteRange<TRequest, TResponse, TId>(TRequest request, Func<TId[], TDto[]?> func)
                 where TRequest : MDtoRequestDeleteRange<TId>
@@ -604,68 +498,6 @@ public abstract partial class BusinessRepositoryService<TDto, TRepository> : Bus
                                 {
                                         IsSuccess = true,
                                         Data = deleted,
-                                        Message = $"Xóa {length} {ContextName} thành công!"
-                                };
-                                return ExceptionMethods.GetResponse(rs, methodName);
-                        }
-
-                        var rt = new TResponse { IsSuccess = false, Message = $"Không tìm thấy các dữ liệu {ContextName} để xóa!" };
-                        return ExceptionMethods.GetResponse(rt, methodName);
-                }
-                catch (Exception ex)
-                {
-                        var rs = new TResponse
-                        {
-                                IsSuccess = false,
-                                Data = null,
-                                Message = ExceptionMethods.GetMessages(ex, $"Xóa {length} {ContextName} thất bại!", request),
-                        };
-                        return ExceptionMethods.GetResponse(rs, methodName);
-                }
-        }
-
-        /// <summary>Xóa range dữ liệu trong CSDL.</summary>
-        protected async Task<TResponse> DeleteRangeAsync<TRequest, TResponse, TId>(TRequest request, Func<TId[], Task<TDto[]?>> func)
-                where TRequest : MDtoRequestDeleteRange<TId>
-                where TResponse : MDtoResponseRange<TDto>, new()
-        {
-                const string methodName = nameof(DeleteRange);
-                // The count reflects the requested ids, not the deleted records returned.
-                var length = request?.Ids?.Length;
-                try
-                {
-                        // Kiểm tra dữ liệu đầu vào
-                        var data = request?.Ids;
-                        // Null and empty id arrays are rejected before the awaited callback.
-                        if (data is null or { Length: <= 0 })
-                        {
-                                var rs = new TResponse
-                                {
-                                        IsSuccess = false,
-                                        Data = null,
-                                        Message = $"Không có các dữ liệu {ContextName} để xóa!"
-                                };
-                                return ExceptionMethods.GetResponse(rs, methodName);
-                        }
-
-                        // The whole id array is checked before the awaited deletion.
-                        var mes = GetDeleteMessages(data);
-                        if (!string.IsNullOrWhiteSpace(mes))
-                        {
-                                var rs = new TResponse { IsSuccess = false, Message = mes };
-                                return ExceptionMethods.GetResponse(rs, methodName);
-                        }
-
-                        // Tạo đối tượng
-                        var delete = await func(data);
-
-                        // Trả lại dữ liệu
-                        if (delete is not null)
-                        {
-                                var rs = new TResponse
-                                {
-                                        IsSuccess = true,
-                                        Data = delete,
                                         Message = $"Xóa {length} {ContextName} thành công!"
                                 };
                                 return ExceptionMethods.GetResponse(rs, methodName);

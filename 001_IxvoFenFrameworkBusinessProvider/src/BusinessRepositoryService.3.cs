@@ -58,19 +58,6 @@ namespace IxvoFen.Framework.Business.Provider.Repository.Services
             );
         }
 
-        /// <summary>
-        /// This method only awaits the task returned by the shared SaveRange core, which holds the
-        /// request and response handling common to all these methods.
-        /// </summary>
-        protected async Task<TResponse> SaveRangeAsync<TRequest, TResponse, TId>(
-            TRequest request,
-            Func<Tuple<TDto[], TDto[], TId[]>, Task<Tuple<TDto[], TDto[], TDto[]>>> func)
-            where TRequest : MDtoRequestRanges<TDto, TId>
-            where TResponse : MDtoResponseRanges<TDto>, new()
-        {
-            return await SaveRange<TRequest, TResponse, TId>(request, func);
-        }
-
         protected async Task<TResponse> SaveRangeAsync<TRequest, TResponse, TId, TEntity>(
             TRequest request,
             Func<MSaveRangeParams<TEntity>, Task<MSaveRangeResults<TEntity>>> func,
@@ -116,21 +103,13 @@ namespace IxvoFen.Framework.Business.Provider.Repository.Services
             where TRequest : MMinRequestRanges<TId>
         {
             // Each JSON string in Create and Update is deserialized into one TDto with the same
-            // options used for the reply. Delete ids and the query and user fields are copied
-            // unchanged. A null request gives a request with every field null.
+            // options used for the reply. Delete ids are copied unchanged. A null request gives a
+            // request with every field null.
             var req = new MDtoRequestRanges<TDto, TId>
             {
-                Create = request?.Create?.Select(x => JsonSerializer.Deserialize<TDto>(x, so)).ToArray(),
-                Update = request?.Update?.Select(x => JsonSerializer.Deserialize<TDto>(x, so)).ToArray(),
-                Delete = request?.Delete,
-                Filter = request?.Filter,
-                Page = request?.Page,
-                Order = request?.Order,
-                Include = request?.Include,
-
-                UserId = request?.UserId,
-                OrganizationId = request?.OrganizationId,
-                ProjectId = request?.ProjectId
+                CreateData = request?.CD?.Select(x => JsonSerializer.Deserialize<TDto>(x, so)).ToArray(),
+                UpdateData = request?.UD?.Select(x => JsonSerializer.Deserialize<TDto>(x, so)).ToArray(),
+                DeleteIds = request?.DI
             };
 
             // The concrete MDtoRequestRanges and MDtoResponseRanges types are used here because
@@ -138,17 +117,18 @@ namespace IxvoFen.Framework.Business.Provider.Repository.Services
             var res = await SaveRangeAsync<MDtoRequestRanges<TDto, TId>, MDtoResponseRanges<TDto>, TId>(req, func);
 
             // Each returned item is serialized back to a JSON string with the same options. The
-            // status, message and exception fields are copied as they stand, and a null response
-            // leaves every field null.
+            // totals, status and message are copied as they stand, and a null response leaves
+            // every field null.
             var mres = new MMinResponseRanges
             {
-                Create = res?.Create?.Select(x => JsonSerializer.Serialize(x, so)).ToArray(),
-                Update = res?.Update?.Select(x => JsonSerializer.Serialize(x, so)).ToArray(),
-                Delete = res?.Delete?.Select(x => JsonSerializer.Serialize(x, so)).ToArray(),
-                IsSucceed = res?.IsSucceed,
-                IsFailed = res?.IsFailed,
-                Message = res?.Message,
-                Exception = res?.Exception
+                CD = res?.CreatedData?.Select(x => JsonSerializer.Serialize(x, so)).ToArray(),
+                UD = res?.UpdatedData?.Select(x => JsonSerializer.Serialize(x, so)).ToArray(),
+                DD = res?.DeletedData?.Select(x => JsonSerializer.Serialize(x, so)).ToArray(),
+                TC = res?.TotalCreated,
+                TU = res?.TotalUpdated,
+                TD = res?.TotalDeleted,
+                IsSuccess = res?.IsSuccess ?? false,
+                Message = res?.Message
             };
 
             return mres;

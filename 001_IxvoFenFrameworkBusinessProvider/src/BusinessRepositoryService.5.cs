@@ -15,7 +15,7 @@ namespace IxvoFen.Framework.Business.Provider.Repository.Services
     /// wrap every outcome in a TResponse with IsSuccess, Data and Message set, so callers never see
     /// an exception. TRepository is not used in the code shown here.
     /// </summary>
-    public abstract class BusinessRepositoryService<TDto, TRepository> : BusinessService<TDto> where TDto : class
+    public abstract partial class BusinessRepositoryService<TDto, TRepository> : BusinessService<TDto> where TDto : class
     {
 
         /// <summary>

@@ -9,7 +9,6 @@ using IxvoFen.Framework.Business.Dto.Request;
 using IxvoFen.Framework.Business.Dto.Response;
 using IxvoFen.Framework.Business.Provider.Methods;
 using IxvoFen.Framework.Business.Provider.Services;
-using IxvoFen.Framework.Repository.Base;
 using IxvoFen.Framework.Repository.Model.Params;
 using IxvoFen.Framework.Repository.Model.Results;
 
@@ -209,7 +208,7 @@ namespace IxvoFen.Framework.Business.Provider.Repository.Services
             var res = await SaveRangeAsync<TRequest, TResponse, TId>(request,
                 async (t) =>
                 {
-                    return await BusinessRepositoryServiceExtensions.SaveRangeAsync<TDto, TEntity>(t, getEntityFunc, getDelEntitiesFunc, func, getDtoFunc);
+                    return await BusinessRepositoryServiceExtensions.SaveRangeAsync<TDto, TId, TEntity>(t, getEntityFunc, getDelEntitiesFunc, func, getDtoFunc);
                 });
             return res;
         }
@@ -338,7 +337,7 @@ namespace IxvoFen.Framework.Business.Provider.Repository.Services
             var res = await SaveRangeAsync<TRequest, TId>(request,
                 async (t) =>
                 {
-                    return await BusinessRepositoryServiceExtensions.SaveRangeAsync<TDto, TEntity>(t, getEntityFunc, getDelEntitiesFunc, func, getDtoFunc);
+                    return await BusinessRepositoryServiceExtensions.SaveRangeAsync<TDto, TId, TEntity>(t, getEntityFunc, getDelEntitiesFunc, func, getDtoFunc);
                 }, so);
             return res;
         }

@@ -97,41 +97,6 @@ public abstract partial class BusinessRepositoryService<TDto, TRepository> : Bus
     }
 
     /// <summary>
-    /// This is the async form of Find with the same validation order and replies. Awaiting the
-    /// delegate inside the try block means faulted tasks also become failure replies.
-    /// </summary>
-    protected async Task<TResponse> FindAsync<TRequest, TResponse, TId>(TRequest request, Func<TId, Task<TDto?>> func) where TRequest : MDtoRequestFind<TId> where TResponse : MDtoResponse<TDto>, new()
-    {
-        var functionName = nameof(FindAsync);
-        var id = request.Id;
-        try
-        {
-            var validateMessage = GetFindMessages(id);
-            if (!string.IsNullOrWhiteSpace(validateMessage))
-            {
-                var validate = new TResponse { IsSuccess = false, Message = validateMessage };
-                return ExceptionMethods.GetResponse(validate, functionName);
-            }
-
-            var result = await func(id);
-
-            if (result is not null)
-            {
-                var success = new TResponse { IsSuccess = true, Data = result, Message = $"Tim {ContextName} {id} thành công!" };
-                return ExceptionMethods.GetResponse(success, functionName);
-            }
-
-            var instance = new TResponse { IsSuccess = false, Message = $"Không tìm thấy {ContextName}: {id}" };
-            return ExceptionMethods.GetResponse(instance, functionName);
-        }
-        catch (Exception ex)
-        {
-            var error = new TResponse { IsSuccess = false, Data = null, Message = ExceptionMethods.GetMessages(ex, $"Tim {ContextName} {id} thất bại!", request) };
-            return ExceptionMethods.GetResponse(error, functionName);
-        }
-    }
-
-    /// <summary>
     /// This is the async form of FindBy with the same rules.
     /// </summary>
     protected async Task<TResponse> FindByAsync<TRequest, TResponse, TId>(string name, TRequest request, Func<TId, Task<TDto?>> func) 
@@ -287,35 +252,6 @@ public abstract partial class BusinessRepositoryService<TDto, TRepository> : Bus
     }
 
     /// <summary>
-    /// This is the async form of All with the same rules.
-    /// </summary>
-    protected async Task<TResponse> AllAsync<TRequest, TResponse>(TRequest request, Func<Task<TDto?[]>> func, bool allowAll = false)
-       where TRequest : MDtoRequest
-       where TResponse : MDtoResponseRange<TDto>, new()
-    {
-        var functionName = nameof(AllAsync);
-        var typeLable = "tất cả";
-        try
-        {
-            var result = await func();
-
-            if (result is not null)
-            {
-                var success = new TResponse { IsSuccess = true, Data = result, Message = $"Tìm {typeLable} {ContextName} thành công!" };
-                return ExceptionMethods.GetResponse(success, functionName);
-            }
-
-            var instance = new TResponse { IsSuccess = false, Message = $"Không tìm thấy {typeLable} dữ liệu {ContextName}!" };
-            return ExceptionMethods.GetResponse(instance, functionName);
-        }
-        catch (Exception ex)
-        {
-            var error = new TResponse { IsSuccess = false, Data = null, Message = ExceptionMethods.GetMessages(ex, $"Tìm {typeLable} {ContextName} thất bại!", request) };
-            return ExceptionMethods.GetResponse(error, functionName);
-        }
-    }
-
-    /// <summary>
     /// This looks up several records by their keys in one call to the delegate.
     /// </summary>
     protected TResponse FindRange<TRequest, TResponse, TId>(TRequest request, Func<TId?[], TDto?[]> func, bool allowAll = false)
@@ -350,50 +286,6 @@ public abstract partial class BusinessRepositoryService<TDto, TRepository> : Bus
 
             // Only a null array counts as "not found". An empty array still gives a success reply
             // whose count is the number of ids requested, not the number of records returned.
-            if (result is not null)
-            {
-                var success = new TResponse { IsSuccess = true, Data = result, Message = $"Tìm {arrayLength} {ContextName} thành công!" };
-                return ExceptionMethods.GetResponse(success, functionName);
-            }
-
-            var instance = new TResponse { IsSuccess = false, Message = $"Không tìm thấy {arrayLength} dữ liệu {ContextName}!" };
-            return ExceptionMethods.GetResponse(instance, functionName);
-        }
-        catch (Exception ex)
-        {
-            var error = new TResponse { IsSuccess = false, Data = null, Message = ExceptionMethods.GetMessages(ex, $"Tìm {arrayLength} {ContextName} thất bại!", request) };
-            return ExceptionMethods.GetResponse(error, functionName);
-        }
-    }
-
-    /// <summary>
-    /// This is the async form of FindRange with the same rules. The reply is tagged with the
-    /// FindRange name.
-    /// </summary>
-    protected async Task<TResponse> FindRangeAsync<TRequest, TResponse, TId>(TRequest request, Func<TId?[], Task<TDto?[]>> func, bool allowAll = false)
-        where TRequest : MDtoRequestFindRange<TId>
-        where TResponse : MDtoResponseRange<TDto>, new()
-    {
-        var functionName = nameof(FindRange);
-        var arrayLength = request?.Ids?.Length;
-        try
-        {
-            var ids = request?.Ids;
-            if (!allowAll && (ids is null || !ids.Any()))
-            {
-                var requiredIdsFailure = new TResponse { IsSuccess = false, Data = null, Message = $"Không có các Ids {ContextName} để tìm!" };
-                return ExceptionMethods.GetResponse(requiredIdsFailure, functionName);
-            }
-
-            var validateMessage = GetDeleteMessages(ids);
-            if (!string.IsNullOrWhiteSpace(validateMessage))
-            {
-                var validate = new TResponse { IsSuccess = false, Message = validateMessage };
-                return ExceptionMethods.GetResponse(validate, functionName);
-            }
-
-            var result = await func(ids);
-
             if (result is not null)
             {
                 var success = new TResponse { IsSuccess = true, Data = result, Message = $"Tìm {arrayLength} {ContextName} thành công!" };

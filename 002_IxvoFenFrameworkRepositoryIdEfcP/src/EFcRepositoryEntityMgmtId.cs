@@ -339,16 +339,13 @@ public abstract class EFcRepositoryEntityMgmtId<TContext, TEntity, TKey, TSubEnt
         Entities.Add(entity);
 
         var count = await DbContext.SaveChangesAsync();
-        var count1 = 0;
-        // Unlike Create, the children are added and saved only when a callback is given and
-        // returns a non-null list. With no callback, no children are saved and count1 stays zero.
-        // The returned list is not used; the original subEntities list is the one added.
-        if (beforeSaveSubAct?.Invoke(entity, subEntities) is not null)
-        {
-            SubEntities.AddRange(subEntities);
+        // As in Create, the callback runs after the parent is saved and before the children are
+        // added and saved; its return value is ignored.
+        beforeSaveSubAct?.Invoke(entity, subEntities);
 
-            count1 = await DbContext.SaveChangesAsync();
-        }
+        SubEntities.AddRange(subEntities);
+
+        var count1 = await DbContext.SaveChangesAsync();
 
         Logger?.LogCreated(count + count1);
         return new Tuple<TEntity, IEnumerable<TSubEntity>>(entity, subEntities);
@@ -449,7 +446,7 @@ public abstract class EFcRepositoryEntityMgmtId<TContext, TEntity, TKey, TSubEnt
     /// <see cref="Tuple{T1, T2, T3}"/>
     /// .
     /// </returns>
-    public Tuple<TEntity, IEnumerable<TSubEntity>, IEnumerable<TSubEntity>>
+    public async Task<Tuple<TEntity, IEnumerable<TSubEntity>, IEnumerable<TSubEntity>>>
         UpdateWithTransactionAsync(TEntity entity, List<TSubEntity> subEntities,
                                    List<TSubEntity> updateEntities,
                                    Func<TEntity, List<TSubEntity>, List<TSubEntity>>
@@ -457,10 +454,7 @@ public abstract class EFcRepositoryEntityMgmtId<TContext, TEntity, TKey, TSubEnt
     {
         Tuple<TEntity, IEnumerable<TSubEntity>, IEnumerable<TSubEntity>>
             rs = null;
-        // The async lambda is passed where a delegate is expected, so ExecuteTransaction can
-        // return before UpdaateAsync finishes. rs may still be null when it is returned, and the
-        // saves may fall outside the transaction's scope.
-        ExecuteTransaction(async () =>
+        await ExecuteTransactionAsync(async () =>
             rs = await UpdaateAsync(entity, subEntities, updateEntities, beforeSaveSubAct));
         return rs;
     }
@@ -482,16 +476,14 @@ public abstract class EFcRepositoryEntityMgmtId<TContext, TEntity, TKey, TSubEnt
     /// <see cref="Tuple{T1, T2}"/>
     /// .
     /// </returns>
-    public Tuple<TEntity, IEnumerable<TSubEntity>>
+    public async Task<Tuple<TEntity, IEnumerable<TSubEntity>>>
         CreateWithTransactionAsync(TEntity entity, List<TSubEntity> subEntities,
                                    Func<TEntity, List<TSubEntity>, List<TSubEntity>>
                                        beforeSaveSubAct)
     {
         Tuple<TEntity, IEnumerable<TSubEntity>>
             rs = null;
-        // ExecuteTransaction receives an async lambda here as well, so rs can be returned null
-        // before CreateAsync has completed.
-        ExecuteTransaction(async () =>
+        await ExecuteTransactionAsync(async () =>
             rs = await CreateAsync(entity, subEntities, beforeSaveSubAct));
         return rs;
     }

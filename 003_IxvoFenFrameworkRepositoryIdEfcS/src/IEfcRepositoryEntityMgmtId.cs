@@ -10,6 +10,15 @@ using System.Threading.Tasks;
 namespace IxvoFen.Framework.Repository.Id.Efc.Services
 {
     /// <summary>
+    /// IRepositoryEntityMgmt&lt;TEntity&gt; with the Id lookups.
+    /// </summary>
+    public interface IEfcRepositoryEntityMgmtId<TContext, TEntity, TKey> :
+        IRepositoryEntityMgmt<TEntity>, IEfcRepositoryEntityId<TContext, TEntity, TKey>
+        where TEntity : class, IIdEntity<TKey>, new()
+    {
+    }
+
+    /// <summary>
     /// Adds create and update of a main record together with TSubEntity child records, on top of
     /// the Id lookups and IRepositoryEntityMgmt&lt;TEntity&gt;.
     /// </summary>
@@ -44,12 +53,9 @@ namespace IxvoFen.Framework.Repository.Id.Efc.Services
         Tuple<TEntity, IEnumerable<TSubEntity>, IEnumerable<TSubEntity>> UpdateWithTransaction(TEntity entity, List<TSubEntity> subEntities, List<TSubEntity> updateEntities,
             Func<TEntity, List<TSubEntity>, List<TSubEntity>> beforeSaveSubAct);
 
-        /// <summary>
-        /// Despite the Async suffix, these two return plain tuples, not Task.
-        /// </summary>
-        Tuple<TEntity, IEnumerable<TSubEntity>> CreateWithTransactionAsync(TEntity entity, List<TSubEntity> subEntities,
+        Task<Tuple<TEntity, IEnumerable<TSubEntity>>> CreateWithTransactionAsync(TEntity entity, List<TSubEntity> subEntities,
             Func<TEntity, List<TSubEntity>, List<TSubEntity>> beforeSaveSubAct);
-        Tuple<TEntity, IEnumerable<TSubEntity>, IEnumerable<TSubEntity>> UpdateWithTransactionAsync(TEntity entity, List<TSubEntity> subEntities, List<TSubEntity> updateEntities,
+        Task<Tuple<TEntity, IEnumerable<TSubEntity>, IEnumerable<TSubEntity>>> UpdateWithTransactionAsync(TEntity entity, List<TSubEntity> subEntities, List<TSubEntity> updateEntities,
             Func<TEntity, List<TSubEntity>, List<TSubEntity>> beforeSaveSubAct);
     }
 }

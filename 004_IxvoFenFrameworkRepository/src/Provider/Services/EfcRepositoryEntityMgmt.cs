@@ -70,6 +70,7 @@ public abstract class EFcRepositoryEntityMgmt<TContext, TEntity> : EfcRepository
         // logged.
         if (entities == null) return entities;
         if (!entities.Any()) return entities;
+        entities = entities.ToList();
 
         // Add Entity
         Entities.AddRange(entities);
@@ -88,6 +89,7 @@ public abstract class EFcRepositoryEntityMgmt<TContext, TEntity> : EfcRepository
 
         if (entities == null) return entities;
         if (!entities.Any()) return entities;
+        entities = entities.ToList();
 
         await Entities.AddRangeAsync(entities);
 

@@ -1,0 +1,9 @@
+namespace IxvoFen.Framework.Repository.Services;
+
+public interface IRepository
+{
+}
+
+public interface IRepositoryEntity<TEntity> where TEntity : class
+{
+}
