@@ -72,7 +72,9 @@ public class BusinessTests
         Assert.Equal("Tìm OrderDto > Customer = A thành công!", many.Message);
         Assert.Equal(2, many.Data.Length);
         Assert.Equal(2, (await service.FindManyAsync(request)).Data.Length);
-        Assert.Equal(2, (await service.FindManyAsync2(request)).Data.Length);
+        var manyAsync = await service.FindManyAsync2(request);
+        Ok(manyAsync, "FindManyAsync");
+        Assert.Equal(2, manyAsync.Data.Length);
     }
 
     [Fact] // B4
@@ -139,11 +141,13 @@ public class BusinessTests
         var created = service.CreateRange(new() { Data = [new OrderDto { Customer = "A" }, new OrderDto { Customer = "B" }] });
         Assert.Equal((true, 2, "Thêm 2 OrderDto thành công!"), (created.IsSuccess, created.Total, created.Message));
         Assert.All(created.Data, d => Assert.True(d.Id > 0));
+        Ok(created, "CreateRange");
         var createdAsync = await service.CreateRangeAsync(new() { Data = [new OrderDto { Customer = "C" }] });
         Ok(createdAsync, "CreateRangeAsync");
 
         var updated = service.UpdateRange(new() { Data = [new OrderDto { Id = created.Data[0].Id, Customer = "A2" }] });
         Assert.Equal((true, 1), (updated.IsSuccess, updated.Total));
+        Ok(updated, "UpdateRange");
         await service.UpdateRangeAsync(new() { Data = [new OrderDto { Id = createdAsync.Data[0].Id, Customer = "C2" }] });
 
         Assert.Equal(["A2", "B", "C2"], db.Stored());
@@ -156,6 +160,7 @@ public class BusinessTests
 
         var deleted = service.Delete(new() { Id = ids[0] });
         Assert.Equal((true, "A", $"Xóa OrderDto {ids[0]} thành công!"), (deleted.IsSuccess, deleted.Data.Customer, deleted.Message));
+        Ok(deleted, "Delete");
         Ok(await service.DeleteAsync(new() { Id = ids[1] }), "DeleteAsync");
         var range = service.DeleteRange(new() { Ids = [ids[2]] });
         Ok(range, "DeleteRange");

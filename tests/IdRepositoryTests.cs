@@ -71,7 +71,8 @@ public class IdRepositoryTests
 
         var updated = repo.Updaate(new Order { Id = a.Item1.Id, Customer = "A2" }, Lines("a2"), Changed(a), Link);
         repo.UpdateWithTransaction(new Order { Id = b.Item1.Id, Customer = "B2" }, Lines("b2"), Changed(b), Link);
-        await repo.UpdaateAsync(new Order { Id = c.Item1.Id, Customer = "C2" }, Lines("c2"), Changed(c), Link);
+        // The update child lacks the master's key: the callback sets it.
+        await repo.UpdaateAsync(new Order { Id = c.Item1.Id, Customer = "C2" }, Lines("c2"), [new Line { Id = c.Item2.Single().Id, Product = "Cx" }], Link);
         var updatedAsync = await repo.UpdateWithTransactionAsync(new Order { Id = d.Item1.Id, Customer = "D2" }, Lines("d2"), Changed(d), Link);
 
         Assert.Equal(["A2", "B2", "C2", "D2"], db.Stored());

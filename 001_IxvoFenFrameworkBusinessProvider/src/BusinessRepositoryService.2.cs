@@ -228,7 +228,7 @@ public abstract partial class BusinessRepositoryService<TDto, TRepository> : Bus
                 where TRequest : MDtoRequestRange<TDto>
                 where TResponse : MDtoResponseRange<TDto>, new()
         {
-                const string methodName = nameof(CreateRangeAsync);
+                const string methodName = nameof(CreateRange);
                 // The length is taken from the request before the call, and it is reported as
                 // Total. If 5 records are sent and the callback returns 3, Total and the message
                 // still say 5.
@@ -291,7 +291,7 @@ public abstract partial class BusinessRepositoryService<TDto, TRepository> : Bus
                 where TRequest : MDtoRequestRange<TDto>
                 where TResponse : MDtoResponseRange<TDto>, new()
         {
-                const string methodName = nameof(UpdateRangeAsync);
+                const string methodName = nameof(UpdateRange);
                 // Here the length is a nullable int, not defaulted to 0. A null request or null
                 // Data leaves it null, and that case only reaches the early-exit branch or the
                 // catch, where it is interpolated as empty text.
@@ -409,7 +409,7 @@ public abstract partial class BusinessRepositoryService<TDto, TRepository> : Bus
                 where TRequest : MDtoRequestDelete<TId>
                 where TResponse : MDtoResponse<TDto>, new()
         {
-                const string methodName = nameof(DeleteAsync);
+                const string methodName = nameof(Delete);
                 // The request must not be null, because Id is read before the try block. Whether
                 // the id itself is acceptable is left to GetDeleteMessages.
                 var id = request.Id;

@@ -206,9 +206,7 @@ namespace IxvoFen.Framework.Business.Provider.Repository.Services
         /// </summary>
         public async Task<TResponse> FindManyAsync<TRequest, TResponse, TId>(TRequest request, Func<TId, Task<TDto[]?>> func, string propertyName) where TRequest : MDtoRequestFind<TId> where TResponse : MDtoResponseRange<TDto>, new()
         {
-            // Unlike the other methods, this label is the literal "FindMany" rather than
-            // nameof(FindManyAsync), so responses from this method carry that shorter name.
-            var functionName = "FindMany";
+            var functionName = nameof(FindManyAsync);
             // request is dereferenced outside the try, so a null request throws to the caller
             // instead of producing a failure response.
             var valueId = request.Id;

@@ -412,8 +412,7 @@ public abstract class EFcRepositoryEntityMgmtId<TContext, TEntity, TKey, TSubEnt
             });
             var properties = typeof(TSubEntity).GetProperties();
             updateEntities.ToList().ForEach(safeUpdateAct);
-            // Unlike Updaate, this path does not invoke the callback on the resolved update
-            // entities before UpdateRange.
+            beforeSaveSubAct?.Invoke(entity, safeEntities);
             SubEntities.UpdateRange(safeEntities);
             updateCount = await DbContext.SaveChangesAsync();
             updateEntities = safeEntities;
