@@ -257,7 +257,7 @@ public class BusinessTests
     }
 
     [Fact]
-    public void Keys_the_rules_refuse_never_reach_the_delegate()
+    public async Task Keys_the_rules_refuse_never_reach_the_delegate()
     {
         OrderDto Never(string _) => throw new Exception("the delegate ran");
 
@@ -268,6 +268,9 @@ public class BusinessTests
         Refused(service.DeleteRange(new() { Ids = [] }), "Không có các dữ liệu OrderDto để xóa!");
         Refused(service.Create(new() { Data = null }), "Không có dữ liệu OrderDto để thêm!");
         Refused(service.SaveRange(new() { CreateData = [], DeleteIds = null }), "Không có các dữ liệu OrderDto để thay đổi!");
+        Refused(service.SaveRangeByKeys(new() { CreateData = [new OrderDto { Customer = "C" }], DeleteIds = [" "] }), "Không có Id OrderDto để xóa!");
+        Refused(await service.SaveRangeAsync<MDtoRequestRanges<OrderDto, string>, MDtoResponseRanges<OrderDto>, string>(new() { DeleteIds = [" "] }, _ => throw new Exception("the delegate ran")), "Không có Id OrderDto để xóa!");
+        Refused(await service.SaveRangeAsync<MMinRequestRangesString, string>(new() { DI = [" "] }, _ => throw new Exception("the delegate ran"), OrderService.Json), "Không có Id OrderDto để xóa!");
     }
 
     [Fact]

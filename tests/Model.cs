@@ -157,6 +157,7 @@ public class OrderService(OrderRepository repository) : BusinessRepositoryMgmtSe
     public MDtoResponseRanges<OrderDto> SaveEntities(MDtoRequestRanges<OrderDto, int> r) => SaveRange<MDtoRequestRanges<OrderDto, int>, MDtoResponseRanges<OrderDto>, int, Order>(r, Repository.SaveRangeTransaction, ToEntity, Repository.Ids.GetByIds, ToDto);
     public Task<MDtoResponseRanges<OrderDto>> SaveRangeAsync(MDtoRequestRanges<OrderDto, int> r) => SaveRangeAsync<MDtoRequestRanges<OrderDto, int>, MDtoResponseRanges<OrderDto>, int>(r, t => Task.FromResult(Save(t)));
     public Task<MDtoResponseRanges<OrderDto>> SaveEntitiesAsync(MDtoRequestRanges<OrderDto, int> r) => SaveRangeAsync<MDtoRequestRanges<OrderDto, int>, MDtoResponseRanges<OrderDto>, int, Order>(r, PersistAsync, ToEntity, DeletedAsync, ToDto);
+    public MDtoResponseRanges<OrderDto> SaveRangeByKeys(MDtoRequestRanges<OrderDto, string> r) => SaveRange<MDtoRequestRanges<OrderDto, string>, MDtoResponseRanges<OrderDto>, string>(r, _ => throw new Exception("the delegate ran"));
     public Task<MDtoResponseRanges<OrderDto>> SaveEntitiesAsync2(MDtoRequestRanges<OrderDto, int> r) => SaveRangeAsync<MDtoRequestRanges<OrderDto, int>, MDtoResponseRanges<OrderDto>, int, Order>(r, ToEntity, DeletedAsync, PersistAsync, ToDto);
     // B11
     public Task<MMinResponseRanges> SaveJsonAsync(MMinRequestRangesInt r) => SaveRangeAsync<MMinRequestRangesInt, int>(r, t => Task.FromResult(Save(t)), Json);

@@ -576,6 +576,13 @@ public abstract partial class BusinessRepositoryService<TDto, TRepository> : Bus
                                 return ExceptionMethods.GetResponse(rs, methodName);
                         }
 
+                        var mesDelete = GetDeleteMessages(delete);
+                        if (!string.IsNullOrWhiteSpace(mesDelete))
+                        {
+                                var rs = new TResponse { IsSuccess = false, Message = mesDelete };
+                                return ExceptionMethods.GetResponse(rs, methodName);
+                        }
+
                         // Tạo đối tượng
                         var options = new Tuple<TDto[]?, TDto[]?, TId[]?>(create, update, delete);
                         // The callback receives the request's own arrays, including nulls, and

@@ -157,6 +157,17 @@ namespace IxvoFen.Framework.Business.Provider.Repository.Services
                     return res.GetResponse(functionName);
                 }
 
+                var msgDelete = GetDeleteMessages(deleteIds);
+                if (!string.IsNullOrWhiteSpace(msgDelete))
+                {
+                    var res = new TResponse
+                    {
+                        IsSuccess = false,
+                        Message = msgDelete
+                    };
+                    return res.GetResponse(functionName);
+                }
+
                 // Null arrays are passed through as null, not as empty arrays, so the callback
                 // must accept a null in any of the three positions.
                 var result = await func(new Tuple<TDto[], TDto[], TId[]>(createData, updateData, deleteIds));
@@ -282,6 +293,17 @@ namespace IxvoFen.Framework.Business.Provider.Repository.Services
                     {
                         IsSuccess = false,
                         Message = msgUpdate
+                    };
+                    return res.GetResponse(functionName);
+                }
+
+                var msgDelete = GetDeleteMessages(deleteIds);
+                if (!string.IsNullOrWhiteSpace(msgDelete))
+                {
+                    var res = new MMinResponseRanges
+                    {
+                        IsSuccess = false,
+                        Message = msgDelete
                     };
                     return res.GetResponse(functionName);
                 }
