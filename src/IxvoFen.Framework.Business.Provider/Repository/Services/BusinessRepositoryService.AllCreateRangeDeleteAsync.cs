@@ -35,7 +35,7 @@ namespace IxvoFen.Framework.Business.Provider.Repository.Services
         {
             // This name is passed to GetResponse on every reply path so each reply is tagged with
             // the method that made it.
-            var nameof = "AllAsync";
+            var functionName = nameof(AllAsync);
             var keyName = "tất cả";
 
             try
@@ -49,14 +49,14 @@ namespace IxvoFen.Framework.Business.Provider.Repository.Services
                         IsSuccess = true,
                         Data = data,
                         Message = $"Tìm {keyName} {ContextName} thành công!"
-                    }.GetResponse(nameof);
+                    }.GetResponse(functionName);
                 }
 
                 return new TResponse
                 {
                     IsSuccess = false,
                     Message = $"Không tìm thấy {keyName} dữ liệu {ContextName}!"
-                }.GetResponse(nameof);
+                }.GetResponse(functionName);
             }
             catch (Exception ex)
             {
@@ -68,7 +68,7 @@ namespace IxvoFen.Framework.Business.Provider.Repository.Services
                     IsSuccess = false,
                     Data = default,
                     Message = ex.GetMessages($"Tìm {keyName} {ContextName} thất bại!", request)
-                }.GetResponse(nameof);
+                }.GetResponse(functionName);
             }
         }
 
@@ -84,7 +84,7 @@ namespace IxvoFen.Framework.Business.Provider.Repository.Services
             where TRequest : MDtoRequestRange<TDto>
             where TResponse : MDtoResponseRange<TDto>, new()
         {
-            var nameof = "CreateRangeAsync";
+            var functionName = nameof(CreateRangeAsync);
             // The count is taken before the try block so the failure message in the catch can
             // still show it; it is 0 when the request or its array is null.
             var total = request?.Data?.Length ?? 0;
@@ -101,7 +101,7 @@ namespace IxvoFen.Framework.Business.Provider.Repository.Services
                         IsSuccess = false,
                         Data = default,
                         Message = $"Không có các dữ liệu {ContextName} để thêm!"
-                    }.GetResponse(nameof);
+                    }.GetResponse(functionName);
                 }
 
                 // Required fields are checked for the whole batch first; any non-blank message
@@ -112,7 +112,7 @@ namespace IxvoFen.Framework.Business.Provider.Repository.Services
                     {
                         IsSuccess = false,
                         Message = message
-                    }.GetResponse(nameof);
+                    }.GetResponse(functionName);
 
                 var values = await func(array);
                 return new TResponse
@@ -121,7 +121,7 @@ namespace IxvoFen.Framework.Business.Provider.Repository.Services
                     Total = total,
                     Data = values,
                     Message = $"Thêm {total} {ContextName} thành công!"
-                }.GetResponse(nameof);
+                }.GetResponse(functionName);
             }
             catch (Exception ex)
             {
@@ -130,7 +130,7 @@ namespace IxvoFen.Framework.Business.Provider.Repository.Services
                     IsSuccess = false,
                     Data = default,
                     Message = ex.GetMessages($"Thêm {total} {ContextName} thất bại!", request)
-                }.GetResponse(nameof);
+                }.GetResponse(functionName);
             }
         }
 
@@ -147,7 +147,7 @@ namespace IxvoFen.Framework.Business.Provider.Repository.Services
             where TRequest : MDtoRequestDelete<TId>
             where TResponse : MDtoResponse<TDto>, new()
         {
-            var nameof = "DeleteAsync";
+            var functionName = nameof(DeleteAsync);
             // The key is read before the try block, so a null request throws to the caller instead
             // of becoming a failure reply.
             var id = request.Id;
@@ -162,7 +162,7 @@ namespace IxvoFen.Framework.Business.Provider.Repository.Services
                     {
                         IsSuccess = false,
                         Message = message
-                    }.GetResponse(nameof);
+                    }.GetResponse(functionName);
 
                 var data = await func(id);
                 // A null result from the delete function means no record had this key, and the
@@ -174,14 +174,14 @@ namespace IxvoFen.Framework.Business.Provider.Repository.Services
                         IsSuccess = true,
                         Data = data,
                         Message = $"Xóa {ContextName} {id} thành công!"
-                    }.GetResponse(nameof);
+                    }.GetResponse(functionName);
                 }
 
                 return new TResponse
                 {
                     IsSuccess = false,
                     Message = $"Không tìm thấy {ContextName}: {id}"
-                }.GetResponse(nameof);
+                }.GetResponse(functionName);
             }
             catch (Exception ex)
             {
@@ -190,7 +190,7 @@ namespace IxvoFen.Framework.Business.Provider.Repository.Services
                     IsSuccess = false,
                     Data = default,
                     Message = ex.GetMessages($"Xóa {ContextName} {id} thất bại!", request)
-                }.GetResponse(nameof);
+                }.GetResponse(functionName);
             }
         }
     }

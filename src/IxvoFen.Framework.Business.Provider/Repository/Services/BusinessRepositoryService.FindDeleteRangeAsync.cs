@@ -33,8 +33,8 @@ namespace IxvoFen.Framework.Business.Provider.Repository.Services
             {
                 // The ?. operators mean a null request or null Ids reaches the empty-input failure
                 // below instead of throwing.
-                var Ids = request?.Ids;
-                if (Ids == null || !Ids.Any())
+                var ids = request?.Ids;
+                if (ids == null || !ids.Any())
                 {
                     var responseErr = new TResponse()
                     {
@@ -46,7 +46,7 @@ namespace IxvoFen.Framework.Business.Provider.Repository.Services
                 }
                 // Any non-blank text from GetDeleteMessages rejects the whole batch, and func is
                 // never called.
-                var baseWarningMessage = GetDeleteMessages(Ids, "Id");
+                var baseWarningMessage = GetDeleteMessages(ids, "Id");
                 if (!string.IsNullOrWhiteSpace(baseWarningMessage))
                 {
                     var responseErr = new TResponse()
@@ -58,7 +58,7 @@ namespace IxvoFen.Framework.Business.Provider.Repository.Services
                 }
                 // func owns the actual deletion. It signals "nothing found" by returning null, and
                 // any exception it throws is turned into a failure response by the catch block.
-                var result = await func(Ids);
+                var result = await func(ids);
                 if (result != null)
                 {
                     var responseOk = new TResponse()
@@ -78,12 +78,11 @@ namespace IxvoFen.Framework.Business.Provider.Repository.Services
             }
             catch (Exception ex)
             {
-                var err = ex;
                 var responseErr = new TResponse()
                 {
                     IsSuccess = false,
                     Data = default,
-                    Message = err.GetMessages($"Xóa {countDefault} {ContextName} thất bại!", request)
+                    Message = ex.GetMessages($"Xóa {countDefault} {ContextName} thất bại!", request)
                 };
                 return responseErr.GetResponse(functionName);
             }
@@ -134,12 +133,11 @@ namespace IxvoFen.Framework.Business.Provider.Repository.Services
             }
             catch (Exception ex)
             {
-                var err = ex;
                 var responseErr = new TResponse()
                 {
                     IsSuccess = false,
                     Data = default,
-                    Message = err.GetMessages($"Tim {ContextName} {valueId} thất bại!", request)
+                    Message = ex.GetMessages($"Tim {ContextName} {valueId} thất bại!", request)
                 };
                 return responseErr.GetResponse(functionName);
             }
@@ -189,12 +187,11 @@ namespace IxvoFen.Framework.Business.Provider.Repository.Services
             }
             catch (Exception ex)
             {
-                var err = ex;
                 var responseErr = new TResponse()
                 {
                     IsSuccess = false,
                     Data = default,
-                    Message = err.GetMessages($"Tim {ContextName} theo  {name}  = {valueId} thất bại!", request)
+                    Message = ex.GetMessages($"Tim {ContextName} theo  {name}  = {valueId} thất bại!", request)
                 };
                 return responseErr.GetResponse(functionName);
             }
@@ -212,10 +209,9 @@ namespace IxvoFen.Framework.Business.Provider.Repository.Services
             var valueId = request.Id;
             try
             {
-                var IdOrNull = valueId;
                 // For a non-nullable value-type TId this check never succeeds, so only reference
                 // or nullable identifiers can take this branch.
-                if (IdOrNull == null)
+                if (valueId == null)
                 {
                     var responseErr = new TResponse()
                     {
@@ -225,12 +221,11 @@ namespace IxvoFen.Framework.Business.Provider.Repository.Services
                     };
                     return responseErr.GetResponse(functionName);
                 }
-                var Id = IdOrNull;
                 // The single Id goes through GetDeleteMessages, the same validation used for
                 // identifier arrays in DeleteRangeAsync and FindRangeAsync, not through
                 // GetFindMessages as in FindAsync. Any non-blank text it returns ends the call as
                 // a failure before func runs.
-                var baseWarningMessage = GetDeleteMessages(Id, "Id");
+                var baseWarningMessage = GetDeleteMessages(valueId, "Id");
                 if (!string.IsNullOrWhiteSpace(baseWarningMessage))
                 {
                     var responseErr = new TResponse()
@@ -241,32 +236,31 @@ namespace IxvoFen.Framework.Business.Provider.Repository.Services
                     return responseErr.GetResponse(functionName);
                 }
 
-                var result = await func(Id);
+                var result = await func(valueId);
                 if (result != null)
                 {
                     var responseOk = new TResponse()
                     {
                         IsSuccess = true,
                         Data = result,
-                        Message = $"Tìm {ContextName} > {propertyName} = {Id} thành công!"
+                        Message = $"Tìm {ContextName} > {propertyName} = {valueId} thành công!"
                     };
                     return responseOk.GetResponse(functionName);
                 }
                 var responseErr2 = new TResponse()
                 {
                     IsSuccess = false,
-                    Message = $"Không tìm thấy dữ liệu {ContextName} > {propertyName} = {Id}!"
+                    Message = $"Không tìm thấy dữ liệu {ContextName} > {propertyName} = {valueId}!"
                 };
                 return responseErr2.GetResponse(functionName);
             }
             catch (Exception ex)
             {
-                var err = ex;
                 var responseErr = new TResponse()
                 {
                     IsSuccess = false,
                     Data = default,
-                    Message = err.GetMessages($"Tìm {ContextName}  > {propertyName} = {valueId} thất bại!", request)
+                    Message = ex.GetMessages($"Tìm {ContextName}  > {propertyName} = {valueId} thất bại!", request)
                 };
                 return responseErr.GetResponse(functionName);
             }
@@ -284,11 +278,11 @@ namespace IxvoFen.Framework.Business.Provider.Repository.Services
             var countDefault = request?.Ids?.Length;
             try
             {
-                var Ids = request?.Ids;
+                var ids = request?.Ids;
                 // When allowAll is true, a null or empty Ids skips this guard and is passed to
                 // GetDeleteMessages and then to func as it is. The null-forgiving operator further
                 // down only silences the compiler, so func must accept a null array in that mode.
-                if (!allowAll && (Ids == null || !Ids.Any()))
+                if (!allowAll && (ids == null || !ids.Any()))
                 {
                     var responseErr = new TResponse()
                     {
@@ -298,7 +292,7 @@ namespace IxvoFen.Framework.Business.Provider.Repository.Services
                     };
                     return responseErr.GetResponse(functionName);
                 }
-                var baseWarningMessage = GetDeleteMessages(Ids, "Id");
+                var baseWarningMessage = GetDeleteMessages(ids, "Id");
                 if (!string.IsNullOrWhiteSpace(baseWarningMessage))
                 {
                     var responseErr = new TResponse()
@@ -311,7 +305,7 @@ namespace IxvoFen.Framework.Business.Provider.Repository.Services
 
                 // A null result counts as "not found", but an empty array is not null, so it is
                 // reported as a success.
-                var result = await func(Ids!);
+                var result = await func(ids!);
                 if (result != null)
                 {
                     var responseOk = new TResponse()
@@ -331,12 +325,11 @@ namespace IxvoFen.Framework.Business.Provider.Repository.Services
             }
             catch (Exception ex)
             {
-                var err = ex;
                 var responseErr = new TResponse()
                 {
                     IsSuccess = false,
                     Data = default,
-                    Message = err.GetMessages($"Tìm {countDefault} {ContextName} thất bại!", request)
+                    Message = ex.GetMessages($"Tìm {countDefault} {ContextName} thất bại!", request)
                 };
                 return responseErr.GetResponse(functionName);
             }
@@ -383,13 +376,12 @@ namespace IxvoFen.Framework.Business.Provider.Repository.Services
             }
             catch (Exception ex)
             {
-                var err = ex;
                 // Unlike the other catch blocks, this one leaves Data at its default instead of
                 // setting it explicitly.
                 var responseErr = new TResponse()
                 {
                     IsSuccess = false,
-                    Message = err.GetMessages($"Tim {valueLabel} id = {valueId} thất bại", request)
+                    Message = ex.GetMessages($"Tim {valueLabel} id = {valueId} thất bại", request)
                 };
                 return responseErr.GetResponse(functionName);
             }

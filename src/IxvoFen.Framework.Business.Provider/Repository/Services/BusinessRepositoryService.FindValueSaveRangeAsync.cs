@@ -98,7 +98,7 @@ namespace IxvoFen.Framework.Business.Provider.Repository.Services
            where TResponse : MDtoResponseRanges<TDto>, new()
         {
             // This fixed name tags every reply from the batch save, whatever wrapper called it.
-            var functionName = "SaveRangeAsync";
+            var functionName = nameof(SaveRangeAsync);
             var createData = request?.CreateData;
             var updateData = request?.UpdateData;
             var deleteIds = request?.DeleteIds;
@@ -172,7 +172,7 @@ namespace IxvoFen.Framework.Business.Provider.Repository.Services
                 // must accept a null in any of the three positions.
                 var result = await func(new Tuple<TDto[], TDto[], TId[]>(createData, updateData, deleteIds));
 
-                var createedData = result.Item1;
+                var createdData = result.Item1;
                 var updatedData = result.Item2;
                 var deletedData = result.Item3;
 
@@ -184,7 +184,7 @@ namespace IxvoFen.Framework.Business.Provider.Repository.Services
                     TotalCreated = totalCreated,
                     TotalUpdated = totalUpdated,
                     TotalDeleted = totalDeleted,
-                    CreatedData = createedData,
+                    CreatedData = createdData,
                     UpdatedData = updatedData,
                     DeletedData = deletedData,
                     Message = messagesSB.ToString()
@@ -236,7 +236,7 @@ namespace IxvoFen.Framework.Business.Provider.Repository.Services
            JsonSerializerOptions so)
            where TRequest : MMinRequestRanges<TId>
         {
-            var functionName = "SaveRangeAsync";
+            var functionName = nameof(SaveRangeAsync);
             // A malformed JSON item throws here, outside the try block, so it escapes to the
             // caller instead of becoming a failure reply; the same holds for a null request
             // element.
@@ -312,7 +312,7 @@ namespace IxvoFen.Framework.Business.Provider.Repository.Services
                 // must accept a null in any of the three positions.
                 var result = await func(new Tuple<TDto[], TDto[], TId[]>(createData, updateData, deleteIds));
 
-                var createedData = result.Item1;
+                var createdData = result.Item1;
                 var updatedData = result.Item2;
                 var deletedData = result.Item3;
 
@@ -324,7 +324,7 @@ namespace IxvoFen.Framework.Business.Provider.Repository.Services
                     TC = totalCreated,
                     TU = totalUpdated,
                     TD = totalDeleted,
-                    CD = createedData?.Select(t => JsonSerializer.Serialize(t, so))?.ToArray(),
+                    CD = createdData?.Select(t => JsonSerializer.Serialize(t, so))?.ToArray(),
                     UD = updatedData?.Select(t => JsonSerializer.Serialize(t, so))?.ToArray(),
                     DD = deletedData?.Select(t => JsonSerializer.Serialize(t, so))?.ToArray(),
                     Message = messagesSB.ToString()

@@ -53,13 +53,13 @@ public abstract partial class BusinessRepositoryService<TDto, TRepository> : Bus
                         }
 
                         // Tạo đối tượng
-                        var create = func(data);
+                        var update = func(data);
 
                         // Trả lại dữ liệu
                         var result = new TResponse
                         {
                                 IsSuccess = true,
-                                Data = create,
+                                Data = update,
                                 Message = $"Cập nhật {ContextName} {modelName} thành công!"
                         };
                         return ExceptionMethods.GetResponse(result, methodName);

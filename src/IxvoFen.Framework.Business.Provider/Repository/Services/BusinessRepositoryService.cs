@@ -138,7 +138,7 @@ public abstract partial class BusinessRepositoryService<TDto, TRepository> : Bus
     /// </summary>
     protected TResponse FindMany<TRequest, TResponse, TId>(string propertyName, TRequest request, Func<TId, TDto?[]> func) where TRequest : MDtoRequestFind<TId> where TResponse : MDtoResponseRange<TDto>, new()
     {
-        var functionName = "FindMany";
+        var functionName = nameof(FindMany);
         var id = request.Id;
         try
         {
@@ -229,7 +229,7 @@ public abstract partial class BusinessRepositoryService<TDto, TRepository> : Bus
         where TResponse : MDtoResponseRange<TDto>, new()
     {
         var functionName = nameof(All);
-        var typeLable = "tất cả";
+        var typeLabel = "tất cả";
         try
         {
             // A null result counts as "not found", while an empty array is reported as success.
@@ -237,16 +237,16 @@ public abstract partial class BusinessRepositoryService<TDto, TRepository> : Bus
 
             if (result is not null)
             {
-                var success = new TResponse { IsSuccess = true, Data = result, Message = $"Tìm {typeLable} {ContextName} thành công!" };
+                var success = new TResponse { IsSuccess = true, Data = result, Message = $"Tìm {typeLabel} {ContextName} thành công!" };
                 return ExceptionMethods.GetResponse(success, functionName);
             }
 
-            var instance = new TResponse { IsSuccess = false, Message = $"Không tìm thấy {typeLable} dữ liệu {ContextName}!" };
+            var instance = new TResponse { IsSuccess = false, Message = $"Không tìm thấy {typeLabel} dữ liệu {ContextName}!" };
             return ExceptionMethods.GetResponse(instance, functionName);
         }
         catch (Exception ex)
         {
-            var error = new TResponse { IsSuccess = false, Data = null, Message = ExceptionMethods.GetMessages(ex, $"Tìm {typeLable} {ContextName} thất bại!", request) };
+            var error = new TResponse { IsSuccess = false, Data = null, Message = ExceptionMethods.GetMessages(ex, $"Tìm {typeLabel} {ContextName} thất bại!", request) };
             return ExceptionMethods.GetResponse(error, functionName);
         }
     }
