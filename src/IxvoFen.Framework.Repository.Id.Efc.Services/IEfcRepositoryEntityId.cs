@@ -28,19 +28,19 @@ namespace IxvoFen.Framework.Repository.Id.Efc.Services
             if (this.Entities == null) throw new Exception("Entities is null");
             if (keyValues == null) throw new Exception("keyValues is null");
 
-            var reqId = Expression.Parameter(typeof(TEntity), "x");
+            var parameter = Expression.Parameter(typeof(TEntity), "x");
             // Id is read through IIdEntity<TKey> rather than TEntity, so it also resolves when the
             // entity implements the interface explicitly.
-            var bodyReq = Expression.Call(
+            var body = Expression.Call(
                 typeof(Enumerable),
                 "Contains",
                 new Type[] { typeof(TKey) },
                 Expression.Constant(keyValues),
-                Expression.Property(reqId, typeof(IIdEntity<TKey>), "Id")
+                Expression.Property(parameter, typeof(IIdEntity<TKey>), "Id")
             );
             // ToList runs the query at once, so the caller gets a loaded list rather than a
             // deferred query.
-            return this.Entities.Where(Expression.Lambda<Func<TEntity, bool>>(bodyReq, reqId)).ToList();
+            return this.Entities.Where(Expression.Lambda<Func<TEntity, bool>>(body, parameter)).ToList();
         }
 
 
@@ -50,16 +50,16 @@ namespace IxvoFen.Framework.Repository.Id.Efc.Services
             if (this.Entities == null) throw new Exception("Entities is null");
             if (keyValues == null) throw new Exception("keyValues is null");
 
-            var reqId = Expression.Parameter(typeof(TEntity), "x");
-            var bodyReq = Expression.Call(
+            var parameter = Expression.Parameter(typeof(TEntity), "x");
+            var body = Expression.Call(
                 typeof(Enumerable),
                 "Contains",
                 new Type[] { typeof(TKey) },
                 Expression.Constant(keyValues),
-                Expression.Property(reqId, typeof(IIdEntity<TKey>), "Id")
+                Expression.Property(parameter, typeof(IIdEntity<TKey>), "Id")
             );
             // Same filter as GetByIds, materialised with EF Core's ToListAsync.
-            return await this.Entities.Where(Expression.Lambda<Func<TEntity, bool>>(bodyReq, reqId)).ToListAsync();
+            return await this.Entities.Where(Expression.Lambda<Func<TEntity, bool>>(body, parameter)).ToListAsync();
         }
     }
 }

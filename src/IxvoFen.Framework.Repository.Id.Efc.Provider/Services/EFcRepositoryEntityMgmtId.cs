@@ -149,10 +149,10 @@ public abstract class EFcRepositoryEntityMgmtId<TContext, TEntity, TKey, TSubEnt
         // outside a transaction that parent row stays saved.
         SubEntities.AddRange(subEntities);
 
-        var count1 = DbContext.SaveChanges();
+        var subCount = DbContext.SaveChanges();
         // The logged count is the sum of both saves, so one parent with three children logs four
         // when each insert changes a single row.
-        Logger?.LogCreated(count + count1);
+        Logger?.LogCreated(count + subCount);
         return new Tuple<TEntity, IEnumerable<TSubEntity>>(entity, subEntities);
     }
 
@@ -191,7 +191,7 @@ public abstract class EFcRepositoryEntityMgmtId<TContext, TEntity, TKey, TSubEnt
         // differ from the one passed in.
         entity = DbContext.SafeUpdate(Entities, entity).Entity;
 
-        var savecount1 = DbContext.SaveChanges();
+        var saveCount = DbContext.SaveChanges();
         var createCount = 0;
         var updateCount = 0;
 
@@ -214,15 +214,13 @@ public abstract class EFcRepositoryEntityMgmtId<TContext, TEntity, TKey, TSubEnt
             // null is dropped, so only the resolved instances are updated and returned.
             var safeUpdateAct = new Action<TSubEntity>(e =>
             {
-                var safeEntity = DbContext.GetSafeUpdateEntity<TSubEntity>(SubEntities, e);
+                var safeEntity = DbContext.GetSafeUpdateEntity(SubEntities, e);
 
                 if (safeEntity is not null)
                 {
                     safeEntities.Add(safeEntity);
                 }
             });
-
-            var properties = typeof(TSubEntity).GetProperties();
 
             updateEntities.ToList().ForEach(safeUpdateAct);
 
@@ -240,7 +238,7 @@ public abstract class EFcRepositoryEntityMgmtId<TContext, TEntity, TKey, TSubEnt
 
         // Three separate log calls keep the parent update, the inserts and the child updates apart
         // instead of summing them as Create does.
-        Logger?.LogUpdated(savecount1);
+        Logger?.LogUpdated(saveCount);
         Logger?.LogCreated(createCount);
         Logger?.LogUpdated(updateCount);
         return new Tuple<TEntity, IEnumerable<TSubEntity>, IEnumerable<TSubEntity>>(entity,
@@ -345,9 +343,9 @@ public abstract class EFcRepositoryEntityMgmtId<TContext, TEntity, TKey, TSubEnt
 
         SubEntities.AddRange(subEntities);
 
-        var count1 = await DbContext.SaveChangesAsync();
+        var subCount = await DbContext.SaveChangesAsync();
 
-        Logger?.LogCreated(count + count1);
+        Logger?.LogCreated(count + subCount);
         return new Tuple<TEntity, IEnumerable<TSubEntity>>(entity, subEntities);
     }
 
@@ -410,7 +408,6 @@ public abstract class EFcRepositoryEntityMgmtId<TContext, TEntity, TKey, TSubEnt
                     safeEntities.Add(safeEntity);
                 }
             });
-            var properties = typeof(TSubEntity).GetProperties();
             updateEntities.ToList().ForEach(safeUpdateAct);
             beforeSaveSubAct?.Invoke(entity, safeEntities);
             SubEntities.UpdateRange(safeEntities);

@@ -321,7 +321,7 @@ public abstract class EFcRepositoryEntityMgmt<TContext, TEntity> : EfcRepository
         }
         if (delEntities != null && delEntities.Any())
         {
-            var deleteRs = (DeleteRange(delEntities));
+            var deleteRs = DeleteRange(delEntities);
 
             if (deleteRs != null) rs.DeleteEntities = deleteRs;
         }
